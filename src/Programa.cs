@@ -92,6 +92,15 @@ namespace HippoSetup
             return destino;
         }
 
+        // Borra la carpeta que dejó Extraer cuando el instalador ya ha terminado. Si algo aún la
+        // tiene abierta se queda, sin cambiar el resultado de la instalación.
+        public static void Borrar(string exe)
+        {
+            try { Directory.Delete(Path.GetDirectoryName(exe), true); }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
+        }
+
         public static string Citar(string a)
         {
             // Arguments containing a space are wrapped in quotes unless they already start with
@@ -115,6 +124,7 @@ namespace HippoSetup
             info.UseShellExecute = false;
             Process p = Process.Start(info);
             p.WaitForExit();
+            Borrar(exe);
             return p.ExitCode;
         }
     }
@@ -612,6 +622,7 @@ namespace HippoSetup
             // The timer is stopped before the result is handled, so a later tick cannot report the
             // same ending again.
             reloj.Stop();
+            Motor.Borrar(proceso.StartInfo.FileName);
             if (proceso.ExitCode != 0)
             {
                 estado.Text = "The installation did not finish (code " + proceso.ExitCode +

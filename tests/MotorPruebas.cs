@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using HippoSetup;
 using Xunit;
@@ -29,6 +30,9 @@ namespace HippoSetup.Tests
             Assert.Equal(int.Parse(Recursos.Texto("archivos.txt").Trim()),
                          Directory.GetFiles(destino, "*", SearchOption.AllDirectories).Length);
             Assert.True(File.Exists(registro));
+            // La copia extraída del instalador no queda en temp.
+            Assert.False(Directory.Exists(Path.Combine(Path.GetTempPath(),
+                "HippoSetup-" + Process.GetCurrentProcess().Id)));
         }
 
         [Fact]
