@@ -282,14 +282,14 @@ namespace HippoSetup
             // Líneas interiores verticales y horizontales.
             for (int i = 1; i <= 4; i++)
             {
-                var que = new Line
+                var ver = new Line
                 {
                     X1 = 150 + i * 30, Y1 = cy0,
                     X2 = 150 + i * 30, Y2 = 230,
                     Stroke = new SolidColorBrush(Color.FromArgb(0x3C, 0x4C, 0xD4, 0xCB)),
                     StrokeThickness = 1
                 };
-                lienzo.Children.Add(que);
+                lienzo.Children.Add(ver);
                 var hor = new Line
                 {
                     X1 = 150, Y1 = cy0 + i * 48, X2 = cx1, Y2 = cy0 + i * 48,
