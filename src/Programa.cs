@@ -169,7 +169,7 @@ namespace HippoSetup
             }
             // If the text does not parse, TryParse sets totalArchivos to 0, replacing the initial
             // 1. The progress calculation then falls back to a divisor of 1, so the bar reaches
-            // 0.97 after the second file.
+            // 0.97 after the first file.
             int.TryParse(Recursos.Texto("archivos.txt").Trim(), out totalArchivos);
             MouseLeftButtonDown += (o, e) =>
             {
